@@ -7,9 +7,22 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Data.SqlClient;
+using System.Configuration;
 
 public partial class _Default : System.Web.UI.Page
 {
+    // The organisation name last chosen in DropDownList2.
+    string jurrooo;
+
+    /// <summary>
+    /// Returns the connection string of that name from Web.config, or null when there is none.
+    /// </summary>
+    static string GetConnectionStringByName(string name)
+    {
+        ConnectionStringSettings settings = ConfigurationManager.ConnectionStrings[name];
+        return settings != null ? settings.ConnectionString : null;
+    }
+
     /// <summary>
     /// Switches the visible register, resets paging and search state in Session, reloads the user's
     /// department, access flag and organisation, then rebuilds the three data sources' queries for
