@@ -80,6 +80,6 @@ public class PageTests(Site site) : IClassFixture<Site>
 
         var row = rows.Single(r => r["nom"] == "101");
         Assert.Equal(("07.05.2023", "01.06.2023", "123"), (row["datt"], row["dkk"], row["nmm"]));
-        Assert.Equal("0", rows.Single(r => r["nom"] == "102")["nmm"]); // '12a' is not a number
+        Assert.Equal("0", rows.Single(r => r["nom"] == "102")["nmm"]); // '1e5': ISNUMERIC, but not digits and signs only
     }
 }

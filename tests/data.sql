@@ -5,7 +5,7 @@ INSERT INTO login9 ([key], [text], parent, viv) VALUES
     ('d1', N'Канцелярия', '0_', 0), ('u1', 'ivanov', 'd1', 0), ('u2', 'petrov', 'd1', 1);
 INSERT INTO vx (org, nom, datt0, dkk0, dsnk0, ktr, nmestonah, pop1, pop2, pop3, pop4, pop5) VALUES
     (1, 101, '2023-05-07', '2023-06-01', '', 1, '123', 'petrov', NULL, NULL, NULL, NULL),
-    (1, 102, '2023-05-08', '2023-06-02', '10.06.2023', 0, '12a', NULL, NULL, NULL, NULL, N'Канцелярия'),
+    (1, 102, '2023-05-08', '2023-06-02', '10.06.2023', 0, '1e5', NULL, NULL, NULL, NULL, N'Канцелярия'),
     (1, 103, '2023-05-09', '2023-06-03', '', 0, '7', 'sidorov', NULL, NULL, NULL, NULL),
     (2, 201, '2023-05-10', '2023-06-04', '', 1, '5', 'petrov', NULL, NULL, NULL, NULL);
 INSERT INTO [is] (org, nomis, datt0, dsk0, datisp0, kon, nmestonah, pop1, pop2, pop3, pop4, pop5) VALUES
