@@ -1,5 +1,5 @@
-<%@ Page Language="C#" %>
 <%-- Stand-in for the sign-in: stores the user name given into Session["usverr"] and goes on to the page. --%>
+<%@ Page Language="C#" %>
 <script runat="server">
     void Page_Load(object sender, EventArgs e)
     {
