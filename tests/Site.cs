@@ -53,11 +53,9 @@ public sealed class Browser
     public static Browser SignIn(string user)
     {
         var browser = new Browser();
-        browser.Receive(browser.http.PostAsync("stubs/Login.aspx", Form(new() { ["user"] = user })).Result);
+        browser.Receive(browser.http.PostAsync("stubs/Login.aspx", new FormUrlEncodedContent(new Dictionary<string, string> { ["user"] = user })).Result);
         return browser;
     }
-
-    static FormUrlEncodedContent Form(Dictionary<string, string> fields) => new FormUrlEncodedContent(fields);
 
     void Receive(HttpResponseMessage response)
     {
@@ -74,7 +72,7 @@ public sealed class Browser
             fields[name] = Options(name).First(o => o.Selected).Text;
         fields[list] = value;
         fields["__EVENTTARGET"] = list;
-        Receive(http.PostAsync("src/Default.aspx", Form(fields)).Result);
+        Receive(http.PostAsync("src/Default.aspx", new FormUrlEncodedContent(fields)).Result);
         return this;
     }
 

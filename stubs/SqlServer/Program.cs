@@ -49,7 +49,7 @@ class Tds(Stream stream, SqliteConnection db)
                 var o = new BinaryWriter(new MemoryStream(), Encoding.Unicode);
                 if (type == 0x12) Prelogin(o);
                 else if (type == 0x10) Login(o);
-                else if (type == 0x01) Run(o, Encoding.Unicode.GetString(data, AllHeaders(data), data.Length - AllHeaders(data)), null);
+                else if (type == 0x01) Run(o, Encoding.Unicode.GetString(data.AsSpan(AllHeaders(data))), null);
                 else if (type == 0x03) Rpc(o, data);
                 else if (type == 0x06) Done(o, 0xFD, 0x20, 0);
                 else throw new IOException("unknown packet type " + type);
@@ -192,6 +192,7 @@ class Tds(Stream stream, SqliteConnection db)
     void Run(BinaryWriter o, string sql, IEnumerable<(string Name, object Value)> parameters)
     {
         byte inner = parameters == null ? (byte)0xFD : (byte)0xFF, final = parameters == null ? (byte)0xFD : (byte)0xFE;
+        long resultStart = o.BaseStream.Position;
         lock (db)
         {
             try
@@ -203,6 +204,7 @@ class Tds(Stream stream, SqliteConnection db)
                 using var reader = cmd.ExecuteReader();
                 do
                 {
+                    resultStart = o.BaseStream.Position;
                     if (reader.FieldCount == 0) continue;
                     var types = Enumerable.Range(0, reader.FieldCount).Select(i => ColumnType(reader.GetDataTypeName(i))).ToArray();
                     var rows = new List<object[]>();
@@ -222,6 +224,7 @@ class Tds(Stream stream, SqliteConnection db)
             }
             catch (Exception e)
             {
+                o.BaseStream.SetLength(resultStart); // no half-written result set before the error
                 Error(o, e.Message, final);
             }
         }
