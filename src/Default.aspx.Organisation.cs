@@ -26,12 +26,12 @@ public partial class _Default : Page, IRequiresSessionState
         Session["sese"] = "";
         Session["dese"] = 1;
 
-        // jurrppb starts as "не задан" so the second lookup still runs with a key when the first
-        // query finds no row for the user.
+        // departmentKey starts as "не задан" so the second lookup still runs with a key when the
+        // first query finds no row for the user.
         decimal jurr;
         string jurrpp;
-        string jurrppb = "не задан";
-        bool jurgst = true;
+        string departmentKey = "не задан";
+        bool byExecutors = true;
 
         //присваиваем номер организации
         jurr = 1;
@@ -49,7 +49,7 @@ public partial class _Default : Page, IRequiresSessionState
             cmd.Parameters.AddWithValue("@text", Convert.ToString(Session["usverr"]));
             cnn1.Open();
             SqlDataReader reader = cmd.ExecuteReader();
-            // With no rows, jurgst keeps its initial true, so the grids further down use the
+            // With no rows, byExecutors keeps its initial true, so the grids further down use the
             // executor-restricted queries.
             if (reader.HasRows)
             {
@@ -57,10 +57,10 @@ public partial class _Default : Page, IRequiresSessionState
                 {
                     Console.WriteLine(reader.GetString(0) + "\t" + reader.GetBoolean(1));
                     Session["aab"] = reader.GetString(0);
-                    jurrppb = reader.GetString(0);
-                    // jurgst picks the query family below: false lists every document of the
+                    departmentKey = reader.GetString(0);
+                    // byExecutors picks the query family below: false lists every document of the
                     // organisation, true only those where the user appears in pop1..pop5.
-                    jurgst = reader.GetBoolean(1);
+                    byExecutors = reader.GetBoolean(1);
                     Session["vivas"] = reader.GetBoolean(1);
                 }
             }
@@ -76,7 +76,7 @@ public partial class _Default : Page, IRequiresSessionState
             "FROM login9 where [key] = @key and parent = '0_' ;", cnn1);
             // The parent value from the first query is used as the key here. The row must also
             // have parent '0_' to match.
-            cmd.Parameters.AddWithValue("@key", jurrppb);
+            cmd.Parameters.AddWithValue("@key", departmentKey);
             reader = cmd.ExecuteReader();
             if (reader.HasRows)
             {
@@ -124,7 +124,7 @@ public partial class _Default : Page, IRequiresSessionState
             if (DropDownList3.SelectedValue == "Все")
             {
                 //если не по исполнителям
-                if (jurgst == false)
+                if (byExecutors == false)
                 {
                     // Dates come out as text in style 104 (dd.mm.yyyy). nmm is nmestonah as a
                     // bigint when it is numeric with only digits, signs and spaces, cut to 18
@@ -193,7 +193,7 @@ public partial class _Default : Page, IRequiresSessionState
             if (DropDownList3.SelectedValue == "Не исполненные")
             {
                 //если не по исполнителям
-                if (jurgst == false)
+                if (byExecutors == false)
                 {
                     SqlDataSource1.SelectCommand = "SELECT *, CONVERT(VarChar(50), datt0, 104) AS datt, " +
     "CONVERT(VarChar(50), dkk0, 104) AS dkk, " +
@@ -252,7 +252,7 @@ public partial class _Default : Page, IRequiresSessionState
             if (DropDownList3.SelectedValue == "На контроле")
             {
                 //если не по исполнителям
-                if (jurgst == false)
+                if (byExecutors == false)
                 {
                     SqlDataSource1.SelectCommand = "SELECT *, CONVERT(VarChar(50), datt0, 104) AS datt, " +
     "CONVERT(VarChar(50), dkk0, 104) AS dkk, " +
@@ -308,7 +308,7 @@ public partial class _Default : Page, IRequiresSessionState
             if (DropDownList3.SelectedValue == "Исполненные")
             {
                 //если не по исполнителям
-                if (jurgst == false)
+                if (byExecutors == false)
                 {
                     SqlDataSource1.SelectCommand = "SELECT *, CONVERT(VarChar(50), datt0, 104) AS datt, " +
     "CONVERT(VarChar(50), dkk0, 104) AS dkk, " +

@@ -64,16 +64,16 @@ public partial class _Default : System.Web.UI.Page
         Panel6.Visible = false;
         decimal ssss;
         string yol;
-        string gf = "не задан";
-        Boolean vv = true;
+        string departmentKey = "не задан";
+        Boolean byExecutors = true;
         ssss = 1;
         Session["baas"] = ssss;
         using (SqlConnection myConnection = new SqlConnection(GetConnectionStringByName("DefaultConnection")))
         {
 
-            // Looks up the current user by Session["usverr"]. With no matching row, gf stays "не
-            // задан" and vv stays true, so the restricted, own-items queries below are the ones
-            // used.
+            // Looks up the current user by Session["usverr"]. With no matching row, departmentKey
+            // stays "не задан" and byExecutors stays true, so the restricted, own-items queries below
+            // are the ones used.
             SqlCommand oCmd2 = new SqlCommand("SELECT parent, viv FROM login9 where text = @usverr;", myConnection);
             oCmd2.Parameters.AddWithValue("@usverr", Convert.ToString(Session["usverr"]));
             myConnection.Open();
@@ -81,15 +81,15 @@ public partial class _Default : System.Web.UI.Page
             {
                 if (oReader2.HasRows)
                 {
-                    // With several matching rows, the last one read wins for gf, vv,
-                    // Session["aab"] and Session["vivas"].
+                    // With several matching rows, the last one read wins for departmentKey,
+                    // byExecutors, Session["aab"] and Session["vivas"].
                     while (oReader2.Read())
                     {
                         Console.WriteLine(oReader2.GetString(0) + "\t" + oReader2.GetBoolean(1));
 
                         Session["aab"] = oReader2.GetString(0);
-                        gf = oReader2.GetString(0);
-                        vv = oReader2.GetBoolean(1);
+                        departmentKey = oReader2.GetString(0);
+                        byExecutors = oReader2.GetBoolean(1);
                         Session["vivas"] = oReader2.GetBoolean(1);
                     }
                 }
@@ -103,7 +103,7 @@ public partial class _Default : System.Web.UI.Page
             // '0_'). If nothing matches, Session["aad"] is not overwritten and keeps whatever an
             // earlier request stored.
             oCmd2 = new SqlCommand("SELECT text, parent FROM login9 where [key] = @gf and parent = '0_' ;", myConnection);
-            oCmd2.Parameters.AddWithValue("@gf", gf);
+            oCmd2.Parameters.AddWithValue("@gf", departmentKey);
             using (SqlDataReader oReader2 = oCmd2.ExecuteReader())
             {
                 if (oReader2.HasRows)
@@ -152,11 +152,11 @@ public partial class _Default : System.Web.UI.Page
             // values, the previous SelectCommand text stays in place.
             if (DropDownList3.SelectedValue == "Все")
             {
-                // vv false means the user sees every row of the organisation. Otherwise rows are
-                // limited to those where one of pop1..pop5 equals @uusa or @adda. The parameter
+                // byExecutors false means the user sees every row of the organisation. Otherwise rows
+                // are limited to those where one of pop1..pop5 equals @uusa or @adda. The parameter
                 // names @bassa, @uusa and @adda must be identical in every variant, because only
                 // the command text changes here.
-                if (vv == false)
+                if (byExecutors == false)
                 {
                     // Style 104 renders dates as dd.mm.yyyy, for example 2023-05-07 becomes
                     // 07.05.2023. nmm gives a numeric sort key for nmestonah. It is kept only when
@@ -183,7 +183,7 @@ public partial class _Default : System.Web.UI.Page
             // matches neither this filter nor the completed filter.
             if (DropDownList3.SelectedValue == "Не исполненные")
             {
-                if (vv == false)
+                if (byExecutors == false)
                 {
                    SqlDataSource1.SelectCommand = "SELECT *, CONVERT(VarChar(50), datt0, 104) AS datt, CONVERT(VarChar(50), dkk0, 104) AS dkk, CONVERT(bigint, (case when ISNUMERIC(nmestonah)=1 AND nmestonah NOT LIKE '%[^-+ 0-9]%' then SUBSTRING(nmestonah, 1, 18) else '' end) ) AS nmm FROM [vx] WHERE [dsnk0]='' and [org]= @bassa ORDER BY nom DESC";
                   SqlDataSource2.SelectCommand = "SELECT *, CONVERT(VarChar(50), datt0, 104) AS datt, CONVERT(VarChar(50), dsk0, 104) AS dsk, CONVERT(bigint, (case when ISNUMERIC(nmestonah)=1 AND nmestonah NOT LIKE '%[^-+ 0-9]%' then SUBSTRING(nmestonah, 1, 18) else '' end) ) AS nmm FROM [is] WHERE [datisp0]='' and [org]= @bassa ORDER BY nomis DESC";
@@ -203,7 +203,7 @@ public partial class _Default : System.Web.UI.Page
             if (DropDownList3.SelectedValue == "На контроле")
             {
 
-                if (vv == false)
+                if (byExecutors == false)
                 {
                    SqlDataSource1.SelectCommand = "SELECT *, CONVERT(VarChar(50), datt0, 104) AS datt, CONVERT(VarChar(50), dkk0, 104) AS dkk, CONVERT(bigint, (case when ISNUMERIC(nmestonah)=1 AND nmestonah NOT LIKE '%[^-+ 0-9]%' then SUBSTRING(nmestonah, 1, 18) else '' end) ) AS nmm FROM [vx] WHERE [ktr]=1 and [org]= @bassa ORDER BY nom DESC";
                   SqlDataSource2.SelectCommand = "SELECT *, CONVERT(VarChar(50), datt0, 104) AS datt, CONVERT(VarChar(50), dsk0, 104) AS dsk, CONVERT(bigint, (case when ISNUMERIC(nmestonah)=1 AND nmestonah NOT LIKE '%[^-+ 0-9]%' then SUBSTRING(nmestonah, 1, 18) else '' end) ) AS nmm FROM [is] WHERE [kon]=1 and [org]= @bassa ORDER BY nomis DESC";
@@ -220,7 +220,7 @@ public partial class _Default : System.Web.UI.Page
             // field is not empty.
             if (DropDownList3.SelectedValue == "Исполненные")
             {
-                if (vv == false)
+                if (byExecutors == false)
                 {
                    SqlDataSource1.SelectCommand = "SELECT *, CONVERT(VarChar(50), datt0, 104) AS datt, CONVERT(VarChar(50), dkk0, 104) AS dkk, CONVERT(bigint, (case when ISNUMERIC(nmestonah)=1 AND nmestonah NOT LIKE '%[^-+ 0-9]%' then SUBSTRING(nmestonah, 1, 18) else '' end) ) AS nmm FROM [vx] WHERE [dsnk0]<>'' and [org]= @bassa ORDER BY nom DESC";
                   SqlDataSource2.SelectCommand = "SELECT *, CONVERT(VarChar(50), datt0, 104) AS datt, CONVERT(VarChar(50), dsk0, 104) AS dsk, CONVERT(bigint, (case when ISNUMERIC(nmestonah)=1 AND nmestonah NOT LIKE '%[^-+ 0-9]%' then SUBSTRING(nmestonah, 1, 18) else '' end) ) AS nmm FROM [is] WHERE [datisp0]<>'' and [org]= @bassa ORDER BY nomis DESC";
