@@ -16,7 +16,7 @@ public partial class _Default : Page, IRequiresSessionState
     /// <summary>
     /// Handles a change of organisation: resolves the user's access and the organisation's number,
     /// stores them in the session, then rebinds the three document grids. Grids bind only after the
-    /// connection is disposed, so every session value they use must be set before line 331.
+    /// connection is disposed, so every session value they use must be set before then.
     /// </summary>
     protected void DropDownList2_SelectedIndexChanged(
     object sender, EventArgs e)
@@ -28,16 +28,13 @@ public partial class _Default : Page, IRequiresSessionState
 
         // departmentKey starts as "не задан" so the second lookup still runs with a key when the
         // first query finds no row for the user.
-        decimal jurr;
-        string jurrpp;
         string departmentKey = "не задан";
         bool byExecutors = true;
 
         //присваиваем номер организации
-        jurr = 1;
         // A fallback of 1 goes into the session first, so the org filter still has a value when
         // rekv has no row for the selected name.
-        Session["baas"] = jurr;
+        Session["baas"] = 1m;
         SqlConnection cnn1 = new SqlConnection(
     GetConnectionStringByName("DefaultConnection"));
         try
@@ -86,7 +83,6 @@ public partial class _Default : Page, IRequiresSessionState
                     // Session["aad"] is set only when a row matches. Otherwise it keeps whatever
                     // an earlier request stored.
                     Session["aad"] = reader.GetString(0);
-                    jurrpp = reader.GetString(0);
                 }
             }
             else
@@ -376,7 +372,6 @@ public partial class _Default : Page, IRequiresSessionState
 
         // Marks that an organisation has been chosen and keeps its name for later requests.
         Session["organ"] = "Yes";
-        jurrooo = DropDownList2.SelectedValue;
-        Session["orgaa"] = jurrooo;
+        Session["orgaa"] = DropDownList2.SelectedValue;
     }
 }

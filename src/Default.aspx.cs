@@ -11,9 +11,6 @@ using System.Configuration;
 
 public partial class _Default : System.Web.UI.Page
 {
-    // The organisation name last chosen in DropDownList2.
-    string jurrooo;
-
     /// <summary>
     /// Returns the connection string of that name from Web.config, or null when there is none.
     /// </summary>
@@ -62,12 +59,9 @@ public partial class _Default : System.Web.UI.Page
         Panel4.Visible = false;
         Panel5.Visible = false;
         Panel6.Visible = false;
-        decimal ssss;
-        string yol;
         string departmentKey = "не задан";
         Boolean byExecutors = true;
-        ssss = 1;
-        Session["baas"] = ssss;
+        Session["baas"] = 1m;
         using (SqlConnection myConnection = new SqlConnection(GetConnectionStringByName("DefaultConnection")))
         {
 
@@ -112,7 +106,6 @@ public partial class _Default : System.Web.UI.Page
                     {
                         Console.WriteLine(oReader2.GetString(0) + "\t" + oReader2.GetString(1));
                         Session["aad"] = oReader2.GetString(0);
-                        yol = oReader2.GetString(0);
 
                     }
                 }
