@@ -1,10 +1,8 @@
 // End-to-end tests of Default.aspx through the start script, with tests/data.sql: organisation 1 is
 // "ООО Альфа", 2 "ООО Бета"; ivanov (viv false) and petrov (viv true) work in the department
 // "Канцелярия"; sidorov has no login9 row.
-public class PageTests(Site site) : IClassFixture<Site>
+public class PageTests : IClassFixture<Site>
 {
-    readonly Site site = site;
-
     [Fact]
     public void SignedInUserOpensThePageWithItsLists()
     {
